@@ -31,13 +31,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
         #region Public methods
         /// <summary>
         /// Returns the key rows for the insurer list from spInsuGetKeyRow. The procedure always
-        /// gets one quoted text argument, which is empty when orderByColumn is blank or all spaces.
+        /// gets the sort column as one quoted text argument, quotes doubled, which is empty when
+        /// orderByColumn is blank or all spaces.
         /// A null orderByColumn throws before any database call.
         /// </summary>
         internal DataTable GetMasterKeyData(string orderByColumn)
         {
             DataTable theDataTable = null;
-            string orderBy = "'" +  (orderByColumn.Trim() != "" ? "orderByColumn" : "") + "'";
+            string orderBy = "'" + orderByColumn.Trim().Replace("'", "''") + "'";
             try
             {
                 theDataTable = dataLibrary.GetDataTable("EXEC spInsuGetKeyRow " + orderBy);

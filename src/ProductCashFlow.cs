@@ -1,13 +1,8 @@
 using System;
 using System.Data;
 using System.Data.OleDb;
-using Bralerio.AppServices.DataAccess.IDAL.VMGold.DEMasterDetailExtended;
 using Bralerio.Shared.DataAccess;
-using Bralerio.Shared.CommonLibrary;
-using Bralerio.Shared.VMGold.MI.Common;
-using Bralerio.Shared.VMGold.Common;
 using Bralerio.Shared.VMGold;
-using Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI.CommonLib;
 
 namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 {

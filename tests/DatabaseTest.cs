@@ -1,0 +1,55 @@
+using System;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using Bralerio.Shared.DataAccess;
+
+namespace VMGold.Tests
+{
+    /// <summary>Each test gets a fresh database file made from VMGold.sql, under the en-IN culture.</summary>
+    public abstract class DatabaseTest : IDisposable
+    {
+        protected readonly string DatabasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mdb");
+        protected readonly DataLib DataLib;
+
+        protected DatabaseTest()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-IN");
+            DataLib = new DataLib("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + DatabasePath);
+            foreach (string statement in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "VMGold.sql")).Split(';'))
+            {
+                if (statement.Trim().Length > 0)
+                    DataLib.ExecuteNonQuery(CommandType.Text, statement);
+            }
+        }
+
+        protected object Scalar(string sql)
+        {
+            return DataLib.ExecuteScalar(CommandType.Text, sql);
+        }
+
+        protected int Count(string tableAndWhere)
+        {
+            return Convert.ToInt32(Scalar("SELECT Count(*) FROM " + tableAndWhere));
+        }
+
+        protected void Run(string sql)
+        {
+            DataLib.ExecuteNonQuery(CommandType.Text, sql);
+        }
+
+        protected static DataRow AddRow(DataTable table, params object[] columnsAndValues)
+        {
+            DataRow row = table.NewRow();
+            for (int i = 0; i < columnsAndValues.Length; i += 2)
+                row[(string)columnsAndValues[i]] = columnsAndValues[i + 1];
+            table.Rows.Add(row);
+            return row;
+        }
+
+        public void Dispose()
+        {
+            File.Delete(DatabasePath);
+        }
+    }
+}
