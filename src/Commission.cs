@@ -27,7 +27,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
         internal DataTable GetMasterKeyData(string orderByColumn)
         {
             DataTable dtMasterKeyData = null;
-            string strOrderByColumn = "'" + (orderByColumn.Trim() != "" ? "orderByColumn" : "") + "'";
+            string strOrderByColumn = "'" + orderByColumn.Trim().Replace("'", "''") + "'";
             try
             {
                 dtMasterKeyData = dataLibrary.GetDataTable("EXEC spCommissionGetKeyRows " + strOrderByColumn);
@@ -371,9 +371,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     int intCommId = 0;
                     for (int i = 0; i < dtAllSimilarMasters.Rows.Count; i++)
                     {
-                        // Convert.ToInt16 throws an OverflowException for CommID values above
-                        // 32767. That rolls back the whole save or delete.
-                        intCommId = Convert.ToInt16(dtAllSimilarMasters.Rows[i]["CommID"]);
+                        intCommId = Convert.ToInt32(dtAllSimilarMasters.Rows[i]["CommID"]);
                         // The newest matching master stays open-ended up to 31/12/2099. Every
                         // older one is closed the day before its successor. Example: wefDates
                         // 01/04/2010 and 01/01/2008 get end dates 31/12/2099 and 31/03/2010.

@@ -1,7 +1,9 @@
 using System;
 using System.Data;
+using System.Data.OleDb;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using Bralerio.Shared.DataAccess;
 
 namespace VMGold.Tests
@@ -23,19 +25,26 @@ namespace VMGold.Tests
             }
         }
 
-        protected object Scalar(string sql)
+        protected object Scalar(string sql, params object[] values)
         {
-            return DataLib.ExecuteScalar(CommandType.Text, sql);
+            return DataLib.ExecuteScalar(CommandType.Text, sql, Parameters(values));
         }
 
-        protected int Count(string tableAndWhere)
+        protected int Count(string tableAndWhere, params object[] values)
         {
-            return Convert.ToInt32(Scalar("SELECT Count(*) FROM " + tableAndWhere));
+            return Convert.ToInt32(Scalar("SELECT Count(*) FROM " + tableAndWhere, values));
         }
 
-        protected void Run(string sql)
+        protected void Run(string sql, params object[] values)
         {
-            DataLib.ExecuteNonQuery(CommandType.Text, sql);
+            DataLib.ExecuteNonQuery(CommandType.Text, sql, Parameters(values));
+        }
+
+        private static IDbDataParameter[] Parameters(object[] values)
+        {
+            return values.Select(value => (IDbDataParameter)new OleDbParameter("@value",
+                value is DateTime ? OleDbType.Date : value is double ? OleDbType.Double : value is int ? OleDbType.Integer
+                : value is bool ? OleDbType.Boolean : OleDbType.VarChar) { Value = value ?? DBNull.Value }).ToArray();
         }
 
         protected static DataRow AddRow(DataTable table, params object[] columnsAndValues)

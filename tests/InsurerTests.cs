@@ -108,12 +108,12 @@ namespace VMGold.Tests
             Assert.True(insurers.SaveMasterDetail(insurers.GetMasterRow(id), details));
 
             Assert.Equal("HDFC Standard Life", insurers.GetMasterRow(id)["InsuName"]);
-            Assert.Equal(1, Count("UXInsuBranMast WHERE InsuID = " + id + " AND City = 'Mumbai'"));
-            Assert.Equal(1, Count("UXInsuBranMast WHERE InsuID = " + id));
-            Assert.Equal(2, Count("UXInsuBranContMast WHERE InsuID = " + id));
+            Assert.Equal(1, Count("UXInsuBranMast WHERE InsuID = ? AND City = 'Mumbai'", id));
+            Assert.Equal(1, Count("UXInsuBranMast WHERE InsuID = ?", id));
+            Assert.Equal(2, Count("UXInsuBranContMast WHERE InsuID = ?", id));
             Assert.Equal(1, Count("UXInsuBranContMast WHERE ContName = 'Asha' AND Designation = 'Head'"));
-            Assert.Equal(1, Count("UXInsuBranContMast WHERE ContName = 'Meera' AND BranID = " + kept["BranID"]));
-            Assert.Equal(0, Count("UXInsuBranContMast WHERE ContName = 'Gone' OR BranID = " + dropped["BranID"]));
+            Assert.Equal(1, Count("UXInsuBranContMast WHERE ContName = 'Meera' AND BranID = ?", kept["BranID"]));
+            Assert.Equal(0, Count("UXInsuBranContMast WHERE ContName = 'Gone' OR BranID = ?", dropped["BranID"]));
         }
 
         [Fact]
@@ -126,8 +126,8 @@ namespace VMGold.Tests
 
             foreach (string table in new[] { "UXInsuMast", "UXInsuBranMast", "UXInsuBranContMast", "UXInsuDefaSeleSett", "SXNAVDateImpoRule", "SXNAVDataImpoLog" })
             {
-                Assert.Equal(0, Count(table + " WHERE InsuID = " + id));
-                Assert.NotEqual(0, Count(table + " WHERE InsuID = " + other));
+                Assert.Equal(0, Count(table + " WHERE InsuID = ?", id));
+                Assert.NotEqual(0, Count(table + " WHERE InsuID = ?", other));
             }
         }
 
