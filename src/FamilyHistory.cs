@@ -86,9 +86,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 			try
 			{
 				DataTable keyTable  = null;
-				// As in MedicalHistory, the literal word orderByColumn is sent, not the argument's
-				// value. A null argument throws on Trim.
-				string sqlQuery = "'" + (orderByColumn.Trim() != "" ? "orderByColumn" : "") + "'";
+				// The sort column is sent as one quoted text, its quotes doubled. A null argument
+				// throws on Trim.
+				string sqlQuery = "'" + orderByColumn.Trim().Replace("'", "''") + "'";
 				keyTable = dataLib.GetDataTable("EXEC spFamiHistGetKeyRows " + sqlQuery);
 				
 				return keyTable;

@@ -66,10 +66,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 			try
 			{
 				DataTable keyTable  = null;
-				// The quoted text is the literal word orderByColumn, not the argument. A non-blank
-				// argument sends 'orderByColumn' and a blank one sends ''. A null argument throws
-				// on Trim.
-				string sqlQuery = "'" + (orderByColumn.Trim() != "" ? "orderByColumn" : "") + "'";
+				// The sort column is sent as one quoted text, its quotes doubled; a blank one sends
+				// ''. A null argument throws on Trim.
+				string sqlQuery = "'" + orderByColumn.Trim().Replace("'", "''") + "'";
 				 keyTable = dataLib.GetDataTable("EXEC spMedHistGetKeyRows " + sqlQuery);
 				
 				return keyTable;

@@ -122,12 +122,10 @@ namespace VMGold.Tests
             int second = SaveMaster(Second, 20, 15);
 
             DataTable byDate = commissions.GetMasterKeyData("wefDate");
-            Assert.Equal(new object[] { first, second }, new[] { byDate.Rows[0]["CommID"], byDate.Rows[1]["CommID"] });
-            DataTable byProduct = commissions.GetMasterKeyData("ProdID");
-            Assert.Equal(new object[] { second, first }, new[] { byProduct.Rows[0]["CommID"], byProduct.Rows[1]["CommID"] });
+            Assert.Equal(new object[] { first, second }, Column(byDate, "CommID"));
+            Assert.Equal(new object[] { second, first }, Column(commissions.GetMasterKeyData("ProdID"), "CommID"));
             Assert.Equal("M|Q", commissions.GetMasterRow(second)["PaymMode"]);
-            DataTable bands = commissions.GetDetailData(second).Tables["CommissionTable"];
-            Assert.Equal(new object[] { 20.0, 15.0 }, new[] { bands.Rows[0]["CommRate"], bands.Rows[1]["CommRate"] });
+            Assert.Equal(new object[] { 20.0, 15.0 }, Column(commissions.GetDetailData(second).Tables["CommissionTable"], "CommRate"));
             Assert.Equal(DBNull.Value, commissions.GetMasterRow(99)["CommID"]);
         }
 

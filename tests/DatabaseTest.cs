@@ -56,6 +56,14 @@ namespace VMGold.Tests
             return row;
         }
 
+        protected static object[] Column(DataTable table, string column)
+        {
+            object[] values = new object[table.Rows.Count];
+            for (int i = 0; i < values.Length; i++)
+                values[i] = table.Rows[i][column];
+            return values;
+        }
+
         public void Dispose()
         {
             File.Delete(DatabasePath);

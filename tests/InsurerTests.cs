@@ -61,9 +61,9 @@ namespace VMGold.Tests
             int id = SaveNew("Aviva Life", "ZZ");
             SaveNew("Canara HSBC", "AA");
 
-            Assert.Equal(new[] { "Aviva Life", "Bajaj Allianz", "Canara HSBC" }, Names(insurers.GetMasterKeyData(" ")));
-            Assert.Equal(new[] { "Aviva Life", "Bajaj Allianz", "Canara HSBC" }, Names(insurers.GetMasterKeyData("InsuName")));
-            Assert.Equal(new[] { "Canara HSBC", "Bajaj Allianz", "Aviva Life" }, Names(insurers.GetMasterKeyData("InsuShorName")));
+            Assert.Equal(new object[] { "Aviva Life", "Bajaj Allianz", "Canara HSBC" }, Column(insurers.GetMasterKeyData(" "), "InsuName"));
+            Assert.Equal(new object[] { "Aviva Life", "Bajaj Allianz", "Canara HSBC" }, Column(insurers.GetMasterKeyData("InsuName"), "InsuName"));
+            Assert.Equal(new object[] { "Canara HSBC", "Bajaj Allianz", "Aviva Life" }, Column(insurers.GetMasterKeyData("InsuShorName"), "InsuName"));
 
             Assert.Equal("ZZ", insurers.GetMasterRow(id)["InsuShorName"]);
             DataSet details = insurers.GetDetailData(id);
@@ -72,14 +72,6 @@ namespace VMGold.Tests
             Assert.Equal(contact["BranID"], contact["BranchContactIndex"]);
             Assert.Equal("Asha", contact["ContName"]);
             Assert.True((bool)contact["IsDefault"]);
-        }
-
-        private static string[] Names(DataTable keys)
-        {
-            string[] names = new string[keys.Rows.Count];
-            for (int i = 0; i < names.Length; i++)
-                names[i] = (string)keys.Rows[i]["InsuName"];
-            return names;
         }
 
         [Fact]
