@@ -34,13 +34,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
         #region Master Methods
         /// <summary>
-        /// Returns the key rows for the file structure list. The procedure always gets one quoted
-        /// text argument, which is empty when orderByColumn is blank. A null orderByColumn throws.
+        /// Returns the key rows for the file structure list. The procedure always gets the sort
+        /// column as one quoted text argument, quotes doubled, which is empty when orderByColumn is
+        /// blank. A null orderByColumn throws.
         /// </summary>
         internal DataTable GetMasterKeyData(string orderByColumn)
         {
             DataTable theDataTable = null;
-            string orderBy = "'" + (orderByColumn.Trim() != "" ? "orderByColumn" : "") + "'";
+            string orderBy = "'" + orderByColumn.Trim().Replace("'", "''") + "'";
             try
             {
                 theDataTable = dataLibrary.GetDataTable("EXEC spFileStructGetKeyRows " + orderBy);
