@@ -199,9 +199,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 			}
 			finally
 			{
-				// If GetConnection or BeginTransaction throws, trans is still null here and this
-				// line throws a NullReferenceException that replaces the original error.
-				trans.Dispose();
+				// trans is null if GetConnection or BeginTransaction threw, and that error goes on.
+				if (trans != null)
+					trans.Dispose();
 			}
 			return retValue;
 		}

@@ -36,7 +36,15 @@ namespace System.Data.OleDb
                 Pooling = false
             };
             engine = new SqliteConnection(builder.ConnectionString);
-            engine.Open();
+            try
+            {
+                engine.Open();
+            }
+            catch (SqliteException ex)
+            {
+                engine = null;
+                throw new OleDbException(ex.Message, ex);
+            }
             engine.CreateFunction("JetIsNull", (object value) => value == null || value == DBNull.Value);
             engine.CreateFunction("Now", () => JetSql.DateText(DateTime.Now), false);
             engine.CreateFunction("DateDiff", (string interval, object from, object to) => YearsBetween(interval, from, to));
