@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Globalization;
 using System.IO;
@@ -6,8 +7,8 @@ using Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.VMGold;
 
-// Saves an insurer with a branch and a contact in the database file named on the command line,
-// then prints what the data-access layer reads back.
+// Saves an insurer with a branch and a contact, and a product of that insurer with a brochure, in
+// the database file named on the command line, then prints what the data-access layer reads back.
 CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-IN");
 string path = args.Length > 0 ? args[0] : "vmgold.mdb";
 bool isNew = !File.Exists(path);
@@ -53,6 +54,32 @@ Console.WriteLine("Branches of insurer " + id + ":");
 Print(stored.Tables["branchTable"]);
 Console.WriteLine("Contacts of insurer " + id + ":");
 Print(stored.Tables["branchContactTable"]);
+
+Product products = new Product(dataLib);
+DataRow product = products.GetMasterRow(0);
+DataSet productDetails = products.GetDetailData(0);
+product["InsuID"] = id;
+product["ProdCode"] = "END";
+product["ProdName"] = "Endowment Plan";
+product["ProdShorName"] = "Endowment";
+product["EffeDate"] = DateTime.Today;
+product["DeatBene"] = "Sum assured with bonus";
+productDetails.Tables["ModePremium"].Rows.Add(DBNull.Value, "Y", 6000.0, 60000.0);
+string brochure = Path.GetTempFileName();
+File.WriteAllText(brochure, "Endowment Plan brochure");
+productDetails.Tables["Broucher"].Rows.Add(DBNull.Value, "endowment-" + id + ".txt", DateTime.Today, brochure);
+Directory.CreateDirectory(ConfigurationManager.AppSettings["ProductBrouchrePath"]);
+products.SaveMasterDetail(product, productDetails);
+
+Console.WriteLine("Products by code:");
+Print(products.GetMasterKeyData("ProdCode"));
+object productId = products.GetMasterKeyData("ProdCode").Select("InsuID = " + id)[0]["ProdID"];
+foreach (DataTable table in products.GetDetailData(productId).Tables)
+{
+	Console.WriteLine(table.TableName + " of product " + productId + ":");
+	Print(table);
+}
+Console.WriteLine("Brochure copied to " + Path.GetFullPath(Path.Combine(ConfigurationManager.AppSettings["ProductBrouchrePath"], "endowment-" + id + ".txt")));
 
 static void Print(DataTable table)
 {

@@ -32,7 +32,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		{
 		}
 
-		internal Product(DataLib datalib)
+		public Product(DataLib datalib)
 		{
 			this.dataLibrary =datalib;
 		}
@@ -43,7 +43,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		/// Description:This method is used to Get Product Keys Data based on Dynamic Sorting
 		/// </summary>
 		/// <returns>Product Keys.</returns>
-		internal DataTable GetMasterKeyData(string sortColumn)
+		public DataTable GetMasterKeyData(string sortColumn)
 		{
 			DataTable dt =null;
 			try
@@ -79,7 +79,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		/// Description:This method is used to Get Product Data.
 		/// </summary>
 		/// <returns>Product Master Row.</returns>
-		internal DataRow GetMasterRow(object prodID)
+		public DataRow GetMasterRow(object prodID)
 		{
 			DataTable dt =null; 
 			DataRow row = null;
@@ -105,7 +105,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		/// Description:This method is used to Get Product Detail Data.
 		/// </summary>
 		/// <returns>Product Detail DataSet.</returns>
-		internal DataSet GetDetailData(object prodID)
+		public DataSet GetDetailData(object prodID)
 		{
 			DataTable dtModePrem =null; 
 			DataTable dtRiders =null;
@@ -153,7 +153,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		/// Description:This method is Save/Update Product Master and Details.
 		/// </summary>
 		/// <returns>TRUE if Save or False.</returns>
-		internal bool SaveMasterDetail(DataRow productRow,DataSet productData)
+		public bool SaveMasterDetail(DataRow productRow,DataSet productData)
 		{
 			bool result = false;
 			int productId =0;
@@ -161,6 +161,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 			IDbConnection cnn = null;
 			try 
 			{
+				ProductNameExist(productRow);
+				ProductCodeExist(productRow);
 				cnn = dataLibrary.GetConnection ();
 				trans = cnn.BeginTransaction();
 				productId=SaveProduct(productRow,trans);
@@ -659,7 +661,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 	
 				if(row["FilePath"].ToString()!="") 
 				{
-					System.IO.File.Copy(row["FilePath"].ToString(),sourceFilePath+row["BrocName"].ToString(),true);
+					System.IO.File.Copy(row["FilePath"].ToString(),(sourceFilePath+row["BrocName"].ToString()).Replace('\\',Path.DirectorySeparatorChar),true);
 					System.IO.File.Delete(row["FilePath"].ToString());	
 				}
 
@@ -682,7 +684,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		/// Description:This method is used to Delete Product Master and Details.
 		/// </summary>
 		/// <returns>TRUE if Deleted or False.</returns>
-		internal bool DeleteMasterDetail(object prodID)
+		public bool DeleteMasterDetail(object prodID)
 		{
 			bool result = false;
 			string storedProcName   = "";
