@@ -123,6 +123,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 SaveCommissionDetail(commissionID,commissionDetails,trans);
                 // This must run after the details are saved and the end dates are reset. It reads
                 // the updated EndDate from the database through the row.
+                IDbDataParameter commIDParam = new System.Data.OleDb.OleDbParameter("@CommID", System.Data.OleDb.OleDbType.Integer);
+                commIDParam.Value = commissionID;
+                CommissionRow["EndDate"] = dataLibrary.ExecuteScalar(trans, CommandType.Text, "SELECT EndDate FROM UXCommRateMast WHERE CommID = ?", commIDParam);
                 VerifyCommissionReceivable(CommissionRow, commissionDetails, "A", trans);
 
                         

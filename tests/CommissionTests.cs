@@ -97,16 +97,22 @@ namespace VMGold.Tests
             Assert.Equal(100.0, Receivable(2));
         }
 
-        [Fact]
-        public void ALaterMasterClosesTheEarlierOneAndTakesItsOwnWindow()
+        /// <summary>Saved in either order, the earlier master ends before the later one, and each
+        /// save recalculates only the receivables in the saved master's own window.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void EachMasterTakesItsOwnWindow(bool backDated)
         {
             Policy(1, new DateTime(2011, 6, 1), 1, 1000);
             Policy(2, new DateTime(2012, 6, 1), 1, 1000);
             // Masters numbered past 32767, as a long-used database has them.
             Run("INSERT INTO UXcommRateMast (CommID, ProdID, wefDate) VALUES (40000, 9, ?)", First);
+            int second = backDated ? SaveMaster(Second, 20, 15) : 0;
             int first = SaveMaster(First, 10, 5);
 
-            int second = SaveMaster(Second, 20, 15);
+            if (!backDated)
+                second = SaveMaster(Second, 20, 15);
 
             Assert.Equal(new DateTime(2011, 12, 31), commissions.GetMasterRow(first)["EndDate"]);
             Assert.Equal(new DateTime(2099, 12, 31), commissions.GetMasterRow(second)["EndDate"]);
