@@ -85,9 +85,9 @@ CREATE TABLE UXProdFeat (ProdID LONG PRIMARY KEY, DeatBene MEMO, MatuBene MEMO, 
 CREATE TABLE UXProdPremLimi (ProdID LONG NOT NULL, Mode TEXT(1) NOT NULL, MiniPrem DOUBLE, MaxiPrem DOUBLE);
 CREATE TABLE UXProdRideMapp (ProdID LONG NOT NULL, RideID LONG NOT NULL, StartDate DATETIME, EndDate DATETIME);
 CREATE TABLE UXProdFundMapp (ProdID LONG NOT NULL, FundID LONG NOT NULL, StartDate DATETIME, EndDate DATETIME);
-CREATE TABLE UXProdGrouNameMapp (ProdID LONG NOT NULL, ProdGrouID LONG NOT NULL);
-CREATE TABLE UXProdBroc (ProdID LONG PRIMARY KEY, BrocName TEXT(100), BrocDate DATETIME);
-CREATE TABLE UXProdAddiInfo (AddiInfoID LONG PRIMARY KEY, ProdID LONG NOT NULL, ColuName TEXT(20), DataType BYTE, MaxValu TEXT(10));
+CREATE TABLE UXProdGrouNameMapp (ProdID LONG NOT NULL, ProdGrouID LONG NOT NULL, CONSTRAINT FKProdGrouNameMapp FOREIGN KEY (ProdID) REFERENCES UXProdMast (ProdID) ON DELETE CASCADE);
+CREATE TABLE UXProdBroc (ProdID LONG PRIMARY KEY, BrocName TEXT(100), BrocDate DATETIME, CONSTRAINT FKProdBroc FOREIGN KEY (ProdID) REFERENCES UXProdMast (ProdID) ON DELETE CASCADE);
+CREATE TABLE UXProdAddiInfo (AddiInfoID LONG PRIMARY KEY, ProdID LONG NOT NULL, ColuName TEXT(20), DataType BYTE, MaxValu TEXT(10), CONSTRAINT FKProdAddiInfo FOREIGN KEY (ProdID) REFERENCES UXProdMast (ProdID) ON DELETE CASCADE);
 CREATE PROCEDURE spProductGetKeyRows (@orderBy TEXT) AS SELECT ProdID, InsuID, ProdCode, ProdName, ProdShorName FROM UXProdMast ORDER BY IIf(@orderBy = 'ProdID', ProdID, IIf(@orderBy = 'InsuID', InsuID, IIf(@orderBy = 'ProdCode', ProdCode, IIf(@orderBy = 'ProdShorName', ProdShorName, ProdName)))), ProdName;
 CREATE PROCEDURE spProductGetRow (@ProdID LONG) AS SELECT M.ProdID, M.InsuID, M.ProdCode, M.ProdName, M.ProdShorName, M.ProdGrouName, M.ProdTypeCode, M.MiniSum, M.MaxiSum, M.MiniTerm, M.MaxiTerm, M.MiniAge, M.MaxiAge, M.PremCeasAge, M.MiniMatuAge, M.MaxiMatuAge, M.ModeAllo, M.ALB, M.JoinLifeAvai, M.UnitLink, M.TermPTSame, M.InForce, M.EffeDate, M.PlanDesc, M.UndeNote, M.BrocFileName, M.InceDate, M.ModiBy, F.DeatBene, F.MatuBene, F.BonusGA, F.Surrender, F.PartWith, F.TaxBene, F.Loan, F.LapsRule, F.GracPeri, F.Exclusion, F.MediRequ, F.Others FROM UXProdMast M LEFT JOIN UXProdFeat F ON F.ProdID = M.ProdID WHERE M.ProdID = @ProdID;
 CREATE PROCEDURE spProductSaveNameExist (@InsuID LONG, @ProdShorName TEXT, @ProdID LONG) AS SELECT Count(*) FROM UXProdMast WHERE InsuID = @InsuID AND ProdShorName = @ProdShorName AND ProdID <> @ProdID;

@@ -18,8 +18,8 @@ namespace VMGold.Tests
             Directory.CreateDirectory("Brochures");
         }
 
-        /// <summary>A product of insurer 1 with two premium limits, a rider, a fund, a group, a brochure
-        /// file and two additional-info rows, the second of type YesNo.</summary>
+        /// <summary>A product of insurer 1 with two premium limits, a rider, a fund, and, unless the
+        /// brochure is null, a group, a brochure file and two additional-info rows, the second of type YesNo.</summary>
         private int SaveNew(string shortName, string code, string brochure = "endowment.pdf")
         {
             DataRow product = products.GetMasterRow(0);
@@ -33,12 +33,15 @@ namespace VMGold.Tests
             AddRow(details.Tables["ModePremium"], "Mode", "Y", "MiniPrem", 6000.0, "MaxiPrem", 60000.0);
             AddRow(details.Tables["Riders"], "RideID", 3, "StartDate", Start, "EndDate", End);
             AddRow(details.Tables["Funds"], "FundID", 4, "StartDate", Start, "EndDate", End);
-            AddRow(details.Tables["ProductGroup"], "ProdGrouID", 2);
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
-            File.WriteAllText(file, "brochure of " + shortName);
-            AddRow(details.Tables["Broucher"], "BrocName", brochure, "BrocDate", Start, "FilePath", file);
-            AddRow(details.Tables["AdditionalInfo"], "ColuName", "Vesting age", "DataType", 1, "MaxValu", "99", "RowStatus", (byte)RowStatus.NewRow);
-            AddRow(details.Tables["AdditionalInfo"], "ColuName", "Smoker", "DataType", 3, "MaxValu", "10", "RowStatus", (byte)RowStatus.NewRow);
+            if (brochure != null)
+            {
+                AddRow(details.Tables["ProductGroup"], "ProdGrouID", 2);
+                File.WriteAllText(file, "brochure of " + shortName);
+                AddRow(details.Tables["Broucher"], "BrocName", brochure, "BrocDate", Start, "FilePath", file);
+                AddRow(details.Tables["AdditionalInfo"], "ColuName", "Vesting age", "DataType", 1, "MaxValu", "99", "RowStatus", (byte)RowStatus.NewRow);
+                AddRow(details.Tables["AdditionalInfo"], "ColuName", "Smoker", "DataType", 3, "MaxValu", "10", "RowStatus", (byte)RowStatus.NewRow);
+            }
             Assert.True(products.SaveMasterDetail(product, details));
             Assert.False(File.Exists(file));
             return Convert.ToInt32(Scalar("SELECT MAX(ProdID) FROM UXProdMast"));
@@ -126,13 +129,18 @@ namespace VMGold.Tests
             int id = SaveNew("Endow", "END1");
             int other = SaveNew("Other", "OTH1", "other.pdf");
 
-            Assert.True(products.DeleteMasterDetail(id));
+            Assert.True(products.DeleteMasterDetail(other));
 
-            foreach (string table in new[] { "UXProdMast", "UXProdFeat", "UXProdPremLimi", "UXProdRideMapp", "UXProdFundMapp" })
+            foreach (string table in new[] { "UXProdMast", "UXProdFeat", "UXProdPremLimi", "UXProdRideMapp", "UXProdFundMapp", "UXProdGrouNameMapp", "UXProdBroc", "UXProdAddiInfo" })
             {
-                Assert.Equal(0, Count(table + " WHERE ProdID = ?", id));
-                Assert.NotEqual(0, Count(table + " WHERE ProdID = ?", other));
+                Assert.Equal(0, Count(table + " WHERE ProdID = ?", other));
+                Assert.NotEqual(0, Count(table + " WHERE ProdID = ?", id));
             }
+            // The next new product takes the deleted ProdID and starts with none of its details.
+            Assert.Equal(other, SaveNew("Third", "THR1", null));
+            DataSet details = products.GetDetailData(other);
+            foreach (string table in new[] { "Broucher", "ProductGroup", "AdditionalInfo" })
+                Assert.Empty(details.Tables[table].Rows);
         }
     }
 }
