@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Text;
 
 using Bralerio.Shared.VMGold;
@@ -174,8 +175,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 {
                     procedureName = "spCommissionSaveMast";
                     commissionID = 0;
-                    // The parse depends on the day/month order of the current culture.
-                    endDate = Convert.ToDateTime("31/12/2099");
+                    endDate = new DateTime(2099, 12, 31);
                    
                 }
 
@@ -380,7 +380,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                         // 01/04/2010 and 01/01/2008 get end dates 31/12/2099 and 31/03/2010.
                         if (i == 0)
                         {
-                            endDate = Convert.ToDateTime("31/12/2099");
+                            endDate = new DateTime(2099, 12, 31);
                             wefDate = Convert.ToDateTime(dtAllSimilarMasters.Rows[i]["wefDate"]);
                         }
                         else
@@ -390,7 +390,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                         }
                         // only update if endDate does not want to be Changed
                         dataLibrary.ExecuteNonQuery(trans, CommandType.Text, "Update UXCommRateMast Set endDate=#" +
-                                endDate.ToString("dd/MMM/yyyy") + "# Where CommID= " + intCommId);
+                                endDate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "# Where CommID= " + intCommId);
                     }//End For
 
                 }
@@ -548,9 +548,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                         }
                         else
                         {
-                            // A policy year that no detail range covers leaves drDetails empty.
+                            // Bands marked RowDeleted were not saved and are passed over. A policy
+                            // year that no other detail range covers leaves drDetails empty.
                             // drDetails[0] then throws and the whole save is rolled back.
-                            drDetails = detailsTable.Select("PoliYearFrom<=" + drCommApplPolicy["PoliYear"] + " AND PoliYearTo>=" + drCommApplPolicy["PoliYear"]);
+                            drDetails = detailsTable.Select("PoliYearFrom<=" + drCommApplPolicy["PoliYear"] + " AND PoliYearTo>=" + drCommApplPolicy["PoliYear"]
+                                + " AND RowStatus <> " + Convert.ToByte(RowStatus.RowDeleted));
                             calcCommission = Convert.ToDouble(drCommApplPolicy["Premium"]) * (Convert.ToDouble(drDetails[0]["CommRate"]) / 100);
                         }
 
@@ -563,12 +565,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                         // flag is left as it was.
                         if (isTolerable)
                         {
-                            query.Append("UPDATE UXCommReceivable SET CommReceivable=" + calcCommission);
+                            query.Append("UPDATE UXCommReceivable SET CommReceivable=" + calcCommission.ToString(CultureInfo.InvariantCulture));
                             query.Append(" WHERE PremDepoKey=" + drCommApplPolicy["PremDepoKey"] + " AND PoliYear = " + drCommApplPolicy["PoliYear"]);
                         }
                         else
                         {
-                            query.Append("UPDATE UXCommReceivable SET CommReceivable=" + calcCommission + ",IsReco=false");
+                            query.Append("UPDATE UXCommReceivable SET CommReceivable=" + calcCommission.ToString(CultureInfo.InvariantCulture) + ",IsReco=false");
                             query.Append(" WHERE PremDepoKey=" + drCommApplPolicy["PremDepoKey"] + " AND PoliYear = " + drCommApplPolicy["PoliYear"]);
                         }
 
@@ -595,12 +597,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
                         if (isTolerable)
                         {
-                            query.Append("UPDATE UXCommReceivable SET CommReceivable="+calcCommission);
+                            query.Append("UPDATE UXCommReceivable SET CommReceivable="+calcCommission.ToString(CultureInfo.InvariantCulture));
                             query.Append(" WHERE PremDepoKey=" + drCommApplPolicy["PremDepoKey"] + " AND PoliYear = " + drCommApplPolicy["PoliYear"]);
                         }
                         else
                         {
-                            query.Append("UPDATE UXCommReceivable SET CommReceivable=" + calcCommission+",IsReco=false");
+                            query.Append("UPDATE UXCommReceivable SET CommReceivable=" + calcCommission.ToString(CultureInfo.InvariantCulture)+",IsReco=false");
                             query.Append(" WHERE PremDepoKey=" + drCommApplPolicy["PremDepoKey"] + " AND PoliYear = " + drCommApplPolicy["PoliYear"]);
                         }
 
@@ -651,7 +653,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 // written back into the caller's row.
                 if (masterRow["EndDate"] == System.DBNull.Value)
                 {
-                    masterRow["EndDate"] = Convert.ToDateTime("31/Dec/2099");
+                    masterRow["EndDate"] = new DateTime(2099, 12, 31);
                 }
                      
                 
@@ -671,7 +673,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 query.Append(" LEFT JOIN UXCommReceived CR ON CR.ReceivableID=R.ReceivableID)");
                 query.Append(" LEFT JOIN UXCommTolerance T ON P.InsuId=T.InsuId");
                 query.Append(" WHERE P.ProdId=" + masterRow["ProdId"]);
-                query.Append(" AND P.CommDate BETWEEN #" + Convert.ToDateTime(masterRow["wefDate"]).ToString("dd/MMM/yyyy") + "# AND #" + Convert.ToDateTime(masterRow["EndDate"]).ToString("dd/MMM/yyyy") + "#");
+                query.Append(" AND P.CommDate BETWEEN #" + Convert.ToDateTime(masterRow["wefDate"]).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "# AND #" + Convert.ToDateTime(masterRow["EndDate"]).ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "#");
 
                 if (masterRow["TermFrom"] != System.DBNull.Value)
                 {

@@ -402,10 +402,10 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 DATETIME MODIFD DEFVAL -0.0 IS NULL
                 INTEGER MOIDBY DEFVAL 0 IS NULL
                  */
-                prmtr[0] = new System.Data.OleDb.OleDbParameter("@branID", System.Data.OleDb.OleDbType.TinyInt);
+                prmtr[0] = new System.Data.OleDb.OleDbParameter("@branID", System.Data.OleDb.OleDbType.Integer);
                 prmtr[0].Value = branchId;
 
-                prmtr[1] = new System.Data.OleDb.OleDbParameter("@insuID", System.Data.OleDb.OleDbType.TinyInt);
+                prmtr[1] = new System.Data.OleDb.OleDbParameter("@insuID", System.Data.OleDb.OleDbType.Integer);
                 prmtr[1].Value = insurerID;
 
                 prmtr[2] = new System.Data.OleDb.OleDbParameter("@branName", System.Data.OleDb.OleDbType.VarChar, 20);
@@ -484,7 +484,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 INTEGER MOIDBY DEFVAL 0 IS NULL
                  */
 
-                prmtr[0] = new System.Data.OleDb.OleDbParameter("@insuID", System.Data.OleDb.OleDbType.TinyInt);
+                prmtr[0] = new System.Data.OleDb.OleDbParameter("@insuID", System.Data.OleDb.OleDbType.Integer);
                 prmtr[0].Value = insurerID;
 
                 prmtr[1] = new System.Data.OleDb.OleDbParameter("@branName", System.Data.OleDb.OleDbType.VarChar, 20);
@@ -523,7 +523,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 prmtr[12] = new System.Data.OleDb.OleDbParameter("@modiBy", System.Data.OleDb.OleDbType.Integer);
                 prmtr[12].Value = System.DBNull.Value;
 
-                prmtr[13] = new System.Data.OleDb.OleDbParameter("@branID", System.Data.OleDb.OleDbType.TinyInt);
+                prmtr[13] = new System.Data.OleDb.OleDbParameter("@branID", System.Data.OleDb.OleDbType.Integer);
                 prmtr[13].Value = branchID;
 
                 dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, "spInsuBranUpdate", prmtr);

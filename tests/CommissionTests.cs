@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI;
 using Bralerio.Shared.VMGold;
 using Xunit;
@@ -17,7 +18,8 @@ namespace VMGold.Tests
         }
 
         /// <summary>A master of product 1, term 10 to 20, age 18 to 60, modes M and Q, top-up at 2%,
-        /// with years 1-3 at the low rate and 4 onward (left empty) at the high rate.</summary>
+        /// with years 1-3 at the low rate and 4 onward (left empty) at the high rate; a band of 99% for
+        /// every year is marked deleted before it was stored.</summary>
         private int SaveMaster(DateTime wefDate, double lowRate, double highRate)
         {
             DataRow master = commissions.GetMasterRow(0);
@@ -26,6 +28,7 @@ namespace VMGold.Tests
                 new object[] { "PaymMode", "M|Q" }, new object[] { "TopUpRate", 2.0 }, new object[] { "ModiBy", 1 } })
                 master[(string)value[0]] = value[1];
             DataSet details = commissions.GetDetailData(0);
+            AddRow(details.Tables["CommissionTable"], "PoliYearFrom", 1, "PoliYearTo", 100, "CommRate", 99.0, "RowStatus", (byte)RowStatus.RowDeleted);
             AddRow(details.Tables["CommissionTable"], "PoliYearFrom", 1, "PoliYearTo", 3, "CommRate", lowRate, "RowStatus", (byte)RowStatus.NewRow);
             AddRow(details.Tables["CommissionTable"], "PoliYearFrom", 4, "CommRate", highRate, "RowStatus", (byte)RowStatus.NewRow);
             Assert.True(commissions.SaveMasterDetail(master, details));
@@ -74,6 +77,21 @@ namespace VMGold.Tests
             Assert.Equal(1, Count("UXcommRateDeta WHERE CommID = ? AND PoliYearFrom = 4 AND PoliYearTo = 100 AND CommRate = 5", id));
             Assert.Equal(1, Count("UXcommRateDeta WHERE CommID = ? AND PoliYearFrom = 1 AND PoliYearTo = 3 AND CommRate = 10", id));
             Assert.Equal(new[] { 100.0, 50.0, 40.0, 7, 7, 7, 7 }, new[] { Receivable(1), Receivable(2), Receivable(3), Receivable(4), Receivable(5), Receivable(6), Receivable(7) });
+        }
+
+        /// <summary>A month-first culture, and one that writes a decimal comma.</summary>
+        [Theory]
+        [InlineData("en-US")]
+        [InlineData("de-DE")]
+        public void SavingWorksUnderAnotherCulture(string culture)
+        {
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            Policy(1, new DateTime(2011, 1, 1), 2, 1001);
+
+            int id = SaveMaster(First, 10, 5);
+
+            Assert.Equal(new DateTime(2099, 12, 31), commissions.GetMasterRow(id)["EndDate"]);
+            Assert.Equal(100.1, Receivable(1), 6);
         }
 
         [Fact]

@@ -77,6 +77,9 @@ namespace VMGold.Tests
         [Fact]
         public void SavingAgainAppliesEachRowStatus()
         {
+            // An insurer and a branch numbered past 127, as a long-used database has them.
+            Run("INSERT INTO UXInsuMast (InsuID, InsuName, InsuShorName) VALUES (200, 'Seed', 'SEED')");
+            Run("INSERT INTO UXInsuBranMast (BranID, InsuID, BranName) VALUES (300, 200, 'Seed')");
             int id = SaveNew("HDFC Life", "HDFC");
             SaveNew("Other", "OTH");
             DataRow insurer = insurers.GetMasterRow(id);

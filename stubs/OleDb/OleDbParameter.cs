@@ -35,8 +35,9 @@ namespace System.Data.OleDb
         public byte Scale { get; set; }
         public int Size { get; set; }
 
-        /// <summary>The value as the engine stores it: whole numbers as Int64, Single and Double as
-        /// double, dates in the one text form, Boolean as 1 or 0, text as text, DBNull as NULL.</summary>
+        /// <summary>The value as the engine stores it: whole numbers as Int64, once they fit the
+        /// OleDbType's size (TinyInt is a signed byte), Single and Double as double, dates in the one
+        /// text form, Boolean as 1 or 0, text as text, DBNull as NULL.</summary>
         internal object EngineValue()
         {
             if (Value == null || Value == DBNull.Value)
@@ -44,10 +45,13 @@ namespace System.Data.OleDb
             switch (OleDbType)
             {
                 case OleDbType.BigInt:
-                case OleDbType.Integer:
-                case OleDbType.SmallInt:
-                case OleDbType.TinyInt:
                     return Convert.ToInt64(Value);
+                case OleDbType.Integer:
+                    return (long)Convert.ToInt32(Value);
+                case OleDbType.SmallInt:
+                    return (long)Convert.ToInt16(Value);
+                case OleDbType.TinyInt:
+                    return (long)Convert.ToSByte(Value);
                 case OleDbType.Single:
                 case OleDbType.Double:
                     return Convert.ToDouble(Value);
