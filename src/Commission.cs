@@ -24,7 +24,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             dataLibrary = datalib;
         }
         #endregion
-        #region Public mwthods
+        #region Public methods
         internal DataTable GetMasterKeyData(string orderByColumn)
         {
             DataTable dtMasterKeyData = null;
@@ -497,9 +497,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             return isDeleted;
 
         }
-        #endregion Public mwthods
+        #endregion Public methods
 
-        #region Private metods
+        #region Private methods
         #region Commission Receivable
 
         /// <summary>
@@ -796,6 +796,6 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
         #endregion
 
-        #endregion Private metods
+        #endregion Private methods
     }
 }

@@ -17,7 +17,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 			private DataLib dataLibrary = null;
 		#endregion
 
-		#region << Instructors >>
+		#region << Constructors >>
 			/// <summary>
 			/// With this constructor the DataLib stays null.
 			/// </summary>

@@ -19,7 +19,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
 		#endregion
 	
-		#region Instructors
+		#region Constructors
 		public FamilyHistoryMaster()
 		{
 		}

@@ -21,7 +21,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
 		#endregion
 	
-		#region Instructors
+		#region Constructors
 		public MedicalHistory()
 		{
 		}

@@ -19,7 +19,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 			private DataLib dataLibrary = null;
 		#endregion
 
-		#region << Instructors >>
+		#region << Constructors >>
 			public ProductCashFlowMaster()
 			{
 				
