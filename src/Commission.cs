@@ -231,8 +231,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 // get the new Commission PK for a new master
                 if (commissionID == 0)
                 {
-                    CommonLib comm = new CommonLib(dataLibrary);
-                    commissionID = comm.GetNewID(trans);
+                    CommonLib commonLib = new CommonLib(dataLibrary);
+                    commissionID = commonLib.GetNewID(trans);
                 }
                 //end of get Commission PK
 
@@ -463,21 +463,21 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
         internal bool DeleteMasterDetail(object commissionID)
         {
             IDbTransaction trans = null;
-            IDbConnection Conn = null;
+            IDbConnection conn = null;
             bool isDeleted = false;
-            DataRow drComDetails = null;
+            DataRow drMaster = null;
             try
             {
-                Conn = dataLibrary.GetConnection();
+                conn = dataLibrary.GetConnection();
                 // The master row is read before the delete. ResetEndDate and the recalculation
                 // need its bounds after the row is gone.
-                drComDetails = GetMasterRow(Convert.ToInt32(commissionID));
-                trans = Conn.BeginTransaction();
+                drMaster = GetMasterRow(Convert.ToInt32(commissionID));
+                trans = conn.BeginTransaction();
                 
                 dataLibrary.ExecuteNonQuery(trans, CommandType.Text, "EXECUTE spCommissionDetailDelete " + Convert.ToInt32(commissionID));
                 dataLibrary.ExecuteNonQuery(trans, CommandType.Text, "EXECUTE spCommissionMasterDelete " + Convert.ToInt32(commissionID));
-                ResetEndDate(trans, drComDetails);
-                VerifyCommissionReceivable(drComDetails, null, "D", trans);
+                ResetEndDate(trans, drMaster);
+                VerifyCommissionReceivable(drMaster, null, "D", trans);
                 trans.Commit();
                 isDeleted = true;
 
@@ -516,7 +516,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             double calcCommission = 0;
             double commRate = 0;
             bool isTolerable;
-            CalculatorBL CalcBL = null;
+            CalculatorBL calcBL = null;
             try
             {
 
@@ -583,11 +583,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 }
                 else
                 {
-                    if (CalcBL == null)
-                        CalcBL = new CalculatorBL(dataLibrary);
+                    if (calcBL == null)
+                        calcBL = new CalculatorBL(dataLibrary);
                     foreach (DataRow drCommApplPolicy in dtApplicablePolicies.Rows)
                     {
-                        commRate = CalcBL.GetCommissionRate(drCommApplPolicy, drCommApplPolicy["TranType"].ToString());
+                        commRate = calcBL.GetCommissionRate(drCommApplPolicy, drCommApplPolicy["TranType"].ToString());
                         calcCommission = Convert.ToDouble(drCommApplPolicy["Premium"]) * (commRate / 100);
 
                         // Check if difference b/n commission received (if any) and receivable is within tolerance limit                        

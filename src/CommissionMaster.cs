@@ -44,9 +44,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		{
 			try
 			{
-				MasterDetailValidate CommissionValidate = new MasterDetailValidate(dataLibrary);
+				MasterDetailValidate commissionValidate = new MasterDetailValidate(dataLibrary);
 				// The uniqueness check is keyed by MIDEMasterDetail.Commission.
-				return CommissionValidate.CheckUniqueValidation(masterDetail, Bralerio.Shared.VMGold.MI.MIDEMasterDetail.Commission);
+				return commissionValidate.CheckUniqueValidation(masterDetail, Bralerio.Shared.VMGold.MI.MIDEMasterDetail.Commission);
 			}
 			catch (OleDbException oleEx)
 			{
@@ -73,8 +73,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		{
 			try
 			{
-				Commission Commission = new Commission(dataLibrary);
-				return Commission.GetMasterRow(commissionID);
+				Commission commission = new Commission(dataLibrary);
+				return commission.GetMasterRow(commissionID);
 			}
 			catch (OleDbException oleEx)
 			{
@@ -89,17 +89,16 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		/// <summary>
 		/// Saves a Commission with it's details to database
 		/// </summary>
-		/// <param name="CommissionRow">DataRow to Save as Master</param>
+		/// <param name="commissionRow">DataRow to Save as Master</param>
 		/// <param name="commissionData">DataSet to save as Details</param>
 		/// <returns>True if successfully saved, Otherwise false</returns>
-		public bool SaveMasterDetail(DataRow CommissionRow, DataSet commissionData)
+		public bool SaveMasterDetail(DataRow commissionRow, DataSet commissionData)
 		{
 			try
 			{
-				Commission Commission = new Commission(dataLibrary);
-				// The Commission instance is named the same as its type. The save logic and any
-				// transaction belong to Commission.
-				return Commission.SaveMasterDetail(CommissionRow, commissionData);
+				Commission commission = new Commission(dataLibrary);
+				// The save logic and any transaction belong to Commission.
+				return commission.SaveMasterDetail(commissionRow, commissionData);
 			}
 			catch(OleDbException oleEx)
 			{
@@ -122,8 +121,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		{
 			try
 			{
-				Commission Commission = new Commission(dataLibrary);
-				return Commission.GetMasterKeyData(sortColumn);
+				Commission commission = new Commission(dataLibrary);
+				return commission.GetMasterKeyData(sortColumn);
 			}
 			catch(OleDbException oleEx)
 			{
@@ -146,8 +145,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		{
 			try
 			{
-				Commission Commission = new Commission(dataLibrary);
-				return Commission.GetDetailData(commissionID);
+				Commission commission = new Commission(dataLibrary);
+				return commission.GetDetailData(commissionID);
 			}
 			catch (OleDbException oleEx)
 			{
@@ -171,8 +170,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		{
 			try
 			{
-				Commission Commission = new Commission(dataLibrary);
-				return Commission.DeleteMasterDetail(commissionID);
+				Commission commission = new Commission(dataLibrary);
+				return commission.DeleteMasterDetail(commissionID);
 			}
 			catch (OleDbException oleEx)
 			{

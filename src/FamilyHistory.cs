@@ -159,7 +159,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		/// Delete-then-reinsert in one transaction. An existing ID is kept. A new one is MAX+1, or
 		/// 1 on an empty table: a MAX of 12 gives 13.
 		/// </summary>
-		internal bool SaveMasterDetail(DataRow familyHistRow, DataSet medicalHistData)
+		internal bool SaveMasterDetail(DataRow familyHistRow, DataSet familyHistData)
 		{
 			bool isSuccessful		= false;
 			IDbTransaction	trans	= null;
@@ -198,7 +198,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
 				// The detail set must contain "memberTable". If it is missing, the indexer returns
 				// null, SaveMemberHistDetails fails, and the master insert rolls back.
-				DataTable memberTable = medicalHistData.Tables["memberTable"];
+				DataTable memberTable = familyHistData.Tables["memberTable"];
 
 				SaveMemberHistDetails(famiHistID, memberTable ,trans);
 

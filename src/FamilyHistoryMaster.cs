@@ -71,15 +71,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		}
 
 		/// <summary>
-		/// The parameter names come from product cash flow. The set must hold a "memberTable"
-		/// table, which FamilyHistory.SaveMasterDetail reads.
+		/// The set must hold a "memberTable" table, which FamilyHistory.SaveMasterDetail reads.
 		/// </summary>
-		public bool SaveMasterDetail(DataRow productRow, DataSet productCashFlowData)
+		public bool SaveMasterDetail(DataRow familyHistRow, DataSet familyHistData)
 		{
 			try
 			{
 				FamilyHistory familyHistory = new FamilyHistory(dataLib);
-				return familyHistory.SaveMasterDetail(productRow, productCashFlowData);
+				return familyHistory.SaveMasterDetail(familyHistRow, familyHistData);
 			}
 			catch
 			{
@@ -104,12 +103,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		/// Returns a DataSet with a single "memberTable" table, the same shape SaveMasterDetail
 		/// expects back.
 		/// </summary>
-		public DataSet GetDetailData(object ProductID)
+		public DataSet GetDetailData(object histKey)
 		{
 			try
 			{
 				FamilyHistory familyHistory = new FamilyHistory(dataLib);
-				return familyHistory.GetDetailData(ProductID);
+				return familyHistory.GetDetailData(histKey);
 			}
 			catch
 			{
@@ -117,12 +116,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 			}
 		}
 
-		public bool DeleteMasterDetail(object productID)
+		public bool DeleteMasterDetail(object histKey)
 		{
 			try
 			{
 				FamilyHistory familyHistory = new FamilyHistory(dataLib);
-				return familyHistory.DeleteMasterDetail(productID);
+				return familyHistory.DeleteMasterDetail(histKey);
 			}
 			catch
 			{

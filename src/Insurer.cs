@@ -80,20 +80,20 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
         internal DataSet GetDetailData(object insuID)
         {
             DataTable  theDataTable= null;
-            DataTable  branchConactTable= null;
+            DataTable  branchContactTable= null;
             DataSet insurerBranchAndContactData = new DataSet();
             try
             {
                 theDataTable = dataLibrary.GetDataTable("Exec spInsuBranchGet " + System.Convert.ToInt32(insuID));
-                branchConactTable = dataLibrary.GetDataTable("Exec spInsuBranchContactGet " + System.Convert.ToInt32(insuID));
+                branchContactTable = dataLibrary.GetDataTable("Exec spInsuBranchContactGet " + System.Convert.ToInt32(insuID));
 
                 // SaveMasterDetail looks these tables up by these exact names, so they must match
                 // on both sides.
                 theDataTable.TableName = "branchTable";
-                branchConactTable.TableName = "branchContactTable";
+                branchContactTable.TableName = "branchContactTable";
 
                 insurerBranchAndContactData.Tables.Add(theDataTable);
-                insurerBranchAndContactData.Tables.Add(branchConactTable);
+                insurerBranchAndContactData.Tables.Add(branchContactTable);
             }
             catch
             {

@@ -68,10 +68,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		{
 			try
 			{
-				// The variable is named branchContact but holds an Insurer. The detail set is
-				// whatever Insurer returns.
-				Insurer branchContact = new Insurer(dataLibrary);
-				return branchContact.GetDetailData(insuID);
+				Insurer insurer = new Insurer(dataLibrary);
+				return insurer.GetDetailData(insuID);
 			}
 			catch
 			{
@@ -90,8 +88,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		{
 			try
 			{
-				Insurer branchContact = new Insurer(dataLibrary);
-				return branchContact.GetMasterRow(insuID);
+				Insurer insurer = new Insurer(dataLibrary);
+				return insurer.GetMasterRow(insuID);
 			}
 			catch
 			{
@@ -113,10 +111,10 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		{
 			try
 			{
-				Insurer branchContact = new Insurer(dataLibrary);
+				Insurer insurer = new Insurer(dataLibrary);
 				// The detail DataSet is passed on to Insurer, which saves it as branch contact
 				// data.
-				return branchContact.SaveMasterDetail(insurerRow, branchContactData);
+				return insurer.SaveMasterDetail(insurerRow, branchContactData);
 			}
 			catch
 			{
@@ -135,8 +133,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		{
 			try
 			{
-				Insurer branchContact = new Insurer(dataLibrary);
-				return branchContact.GetMasterKeyData(sortColumn);
+				Insurer insurer = new Insurer(dataLibrary);
+				return insurer.GetMasterKeyData(sortColumn);
 			}
 			catch
 			{
@@ -155,8 +153,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		{
 			try
 			{
-				Insurer branchContact = new Insurer(dataLibrary);
-				return branchContact.DeleteMasterDetail(insuID);
+				Insurer insurer = new Insurer(dataLibrary);
+				return insurer.DeleteMasterDetail(insuID);
 			}
 			catch
 			{

@@ -170,7 +170,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		/// Writes one medical history row through spMembMediHistSave. The parameter array order is
 		/// positional and must match the stored query's parameter order.
 		/// </summary>
-		private void SaveMemberMedicalHistory(DataRow memberNomineeRow, IDbTransaction trans)
+		private void SaveMemberMedicalHistory(DataRow medicalHistRow, IDbTransaction trans)
 		{
 			string spName = "";
 			IDbDataParameter[] parameters = new IDbDataParameter[21];
@@ -183,53 +183,53 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 				// For a new record the next ID is MAX+1, or 1 when the table is empty: a MAX of 7
 				// gives 8. This runs inside the caller's transaction so the ID is read in the same
 				// unit as the insert.
-				if (memberNomineeRow["MediHistID"] == System.DBNull.Value)
+				if (medicalHistRow["MediHistID"] == System.DBNull.Value)
 					mediHistID = Convert.ToInt32(dataLib.ExecuteScalar(trans, CommandType.Text, "SELECT IIf( IsNull(MAX(MediHistID)+1)=true,1, (Max(MediHistID)+1)) AS MediHistID FROM UCGrouMediHist"  ));
 				else
-					mediHistID = Convert.ToInt32(memberNomineeRow["MediHistID"]);
+					mediHistID = Convert.ToInt32(medicalHistRow["MediHistID"]);
 
 				parameters[0] = new OleDbParameter("@IdenMark", OleDbType.VarChar, 80);
-				parameters[0].Value		= memberNomineeRow["IdenMark"];
+				parameters[0].Value		= medicalHistRow["IdenMark"];
 				parameters[1] = new OleDbParameter("@MajoIlln", OleDbType.VarChar, 80);
-				parameters[1].Value		= memberNomineeRow["MajoIlln"];
+				parameters[1].Value		= medicalHistRow["MajoIlln"];
 				parameters[2] = new OleDbParameter("@Operation", OleDbType.VarChar, 80);
-				parameters[2].Value		= memberNomineeRow["Operation"];
+				parameters[2].Value		= medicalHistRow["Operation"];
 				parameters[3] = new OleDbParameter("@SpecRepo", OleDbType.VarChar, 80);
-				parameters[3].Value		= memberNomineeRow["SpecRepo"];
+				parameters[3].Value		= medicalHistRow["SpecRepo"];
 				parameters[4] = new OleDbParameter("@Spectacles", OleDbType.VarChar, 20);
-				parameters[4].Value		= memberNomineeRow["Spectacles"];
+				parameters[4].Value		= medicalHistRow["Spectacles"];
 				parameters[5] = new OleDbParameter("@Dental", OleDbType.VarChar, 20);
-				parameters[5].Value		= memberNomineeRow["Dental"];
+				parameters[5].Value		= medicalHistRow["Dental"];
 				parameters[6] = new OleDbParameter("@Height", OleDbType.VarChar, 6);
-				parameters[6].Value		= memberNomineeRow["Height"];
+				parameters[6].Value		= medicalHistRow["Height"];
 				parameters[7] = new OleDbParameter("@Weight", OleDbType.VarChar, 6);
-				parameters[7].Value		= memberNomineeRow["Weight"];
+				parameters[7].Value		= medicalHistRow["Weight"];
 				parameters[8] = new OleDbParameter("@Chest", OleDbType.VarChar, 7);
-				parameters[8].Value		= memberNomineeRow["Chest"];
+				parameters[8].Value		= medicalHistRow["Chest"];
 				parameters[9] = new OleDbParameter("@Abdomen", OleDbType.VarChar, 3);
-				parameters[9].Value		= memberNomineeRow["Abdomen"];
+				parameters[9].Value		= medicalHistRow["Abdomen"];
 				parameters[10] = new OleDbParameter("@Pulse", OleDbType.VarChar, 3);
-				parameters[10].Value	= memberNomineeRow["Pulse"];
+				parameters[10].Value	= medicalHistRow["Pulse"];
 				parameters[11] = new OleDbParameter("@BlooPres", OleDbType.VarChar, 7);
-				parameters[11].Value	= memberNomineeRow["BlooPres"];
+				parameters[11].Value	= medicalHistRow["BlooPres"];
 				parameters[12] = new OleDbParameter("@BlooGrou", OleDbType.VarChar, 3);
-				parameters[12].Value	= memberNomineeRow["BlooGrou"];
+				parameters[12].Value	= medicalHistRow["BlooGrou"];
 				parameters[13] = new OleDbParameter("@MensDate", OleDbType.DBDate);
-				parameters[13].Value	= memberNomineeRow["MensDate"];
+				parameters[13].Value	= medicalHistRow["MensDate"];
 				parameters[14] = new OleDbParameter("@DeliDate", OleDbType.DBDate);
-				parameters[14].Value	= memberNomineeRow["DeliDate"];
+				parameters[14].Value	= medicalHistRow["DeliDate"];
 				parameters[15] = new OleDbParameter("@Doctor", OleDbType.VarChar, 30);
-				parameters[15].Value	= memberNomineeRow["Doctor"];
+				parameters[15].Value	= medicalHistRow["Doctor"];
 				parameters[16] = new OleDbParameter("@ExamDate", OleDbType.DBDate);
-				parameters[16].Value	= memberNomineeRow["ExamDate"];
+				parameters[16].Value	= medicalHistRow["ExamDate"];
 				parameters[17] = new OleDbParameter("@MembID", OleDbType.Integer);
 				// MembId must convert to Int32. DBNull or non-numeric text throws, and the whole
 				// save rolls back.
-				parameters[17].Value	= Convert.ToInt32(memberNomineeRow["MembId"]);
+				parameters[17].Value	= Convert.ToInt32(medicalHistRow["MembId"]);
 				parameters[18] = new OleDbParameter("@MediHistDate", OleDbType.DBDate);
-				parameters[18].Value	= memberNomineeRow["HistDate"];
+				parameters[18].Value	= medicalHistRow["HistDate"];
 				parameters[19] = new OleDbParameter("@ModiBy", OleDbType.Integer);
-				parameters[19].Value	= memberNomineeRow["ModiBy"];
+				parameters[19].Value	= medicalHistRow["ModiBy"];
 				// The ID goes last because the stored query takes it as its final parameter.
 				parameters[20] = new OleDbParameter("@MediHistID", OleDbType.Integer);
 				parameters[20].Value	= mediHistID;

@@ -57,10 +57,9 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		{
 			try
 			{
-				MasterDetailValidate productCashFlowValidate = new MasterDetailValidate(dataLib);
-				// The validation key is MIDEMasterDetail.MedicalHistoryMaster, even though the
-				// local variable is named for product cash flow.
-				return productCashFlowValidate.CheckUniqueValidation(masterDetail, MIDEMasterDetail.MedicalHistoryMaster);
+				MasterDetailValidate medicalHistoryValidate = new MasterDetailValidate(dataLib);
+				// The validation key is MIDEMasterDetail.MedicalHistoryMaster.
+				return medicalHistoryValidate.CheckUniqueValidation(masterDetail, MIDEMasterDetail.MedicalHistoryMaster);
 			}
 			catch
 			{
@@ -82,15 +81,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		}
 
 		/// <summary>
-		/// The parameter names come from the product cash flow class. The row and set are the
-		/// medical history record, passed on unchanged.
+		/// The row and set are the medical history record, passed on unchanged.
 		/// </summary>
-		public bool SaveMasterDetail(DataRow productRow, DataSet productCashFlowData)
+		public bool SaveMasterDetail(DataRow medicalHistRow, DataSet medicalHistData)
 		{
 			try
 			{
 				MedicalHistory medicalHistory = new MedicalHistory(dataLib);
-				return medicalHistory.SaveMasterDetail(productRow, productCashFlowData);
+				return medicalHistory.SaveMasterDetail(medicalHistRow, medicalHistData);
 			}
 			catch
 			{
@@ -114,12 +112,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		/// <summary>
 		/// MedicalHistory.GetDetailData always returns null, so this method does too.
 		/// </summary>
-		public DataSet GetDetailData(object ProductID)
+		public DataSet GetDetailData(object histKey)
 		{
 			try
 			{
 				MedicalHistory medicalHistory = new MedicalHistory(dataLib);
-				return medicalHistory.GetDetailData(ProductID);
+				return medicalHistory.GetDetailData(histKey);
 			}
 			catch
 			{
@@ -127,12 +125,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 			}
 		}
 
-		public bool DeleteMasterDetail(object productID)
+		public bool DeleteMasterDetail(object histKey)
 		{
 			try
 			{
 				MedicalHistory medicalHistory = new MedicalHistory(dataLib);
-				return medicalHistory.DeleteMasterDetail(productID);
+				return medicalHistory.DeleteMasterDetail(histKey);
 			}
 			catch
 			{

@@ -614,7 +614,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 		{
 			string applicationFolderPath=""; 
 			string serverFolderPath="";
-			string sourceFilePath = "";
+			string brochureFolderPath = "";
 			string storedProcName   = "";
 			int count=0;
 			IDbDataParameter[] parameters = new IDbDataParameter[3];
@@ -650,18 +650,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 				
 				if(serverFolderPath.Trim()=="")
 				{
-					sourceFilePath=applicationFolderPath+ConfigurationManager.AppSettings["ProductBrouchrePath"].ToString();
+					brochureFolderPath=applicationFolderPath+ConfigurationManager.AppSettings["ProductBrouchrePath"].ToString();
 				}
 				else
 				{
-					sourceFilePath=serverFolderPath+ConfigurationManager.AppSettings["ProductBrouchrePath"].ToString();
+					brochureFolderPath=serverFolderPath+ConfigurationManager.AppSettings["ProductBrouchrePath"].ToString();
 				}
-				if(sourceFilePath.Trim()!="" && !(sourceFilePath.EndsWith("\\")))
-					sourceFilePath+="\\";
+				if(brochureFolderPath.Trim()!="" && !(brochureFolderPath.EndsWith("\\")))
+					brochureFolderPath+="\\";
 	
 				if(row["FilePath"].ToString()!="") 
 				{
-					System.IO.File.Copy(row["FilePath"].ToString(),(sourceFilePath+row["BrocName"].ToString()).Replace('\\',Path.DirectorySeparatorChar),true);
+					System.IO.File.Copy(row["FilePath"].ToString(),(brochureFolderPath+row["BrocName"].ToString()).Replace('\\',Path.DirectorySeparatorChar),true);
 					System.IO.File.Delete(row["FilePath"].ToString());	
 				}
 
