@@ -223,7 +223,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 paramArray[18].Value = commissionID;
 
                 //delete the previously saved details
-                dataLibrary.ExecuteNonQuery(trans, CommandType.Text, "EXECUTE spCommissionDetailDelete " + Convert.ToInt32(commissionID));
+                dataLibrary.ExecuteNonQuery(trans, CommandType.Text, "EXECUTE spCommissionDetailDelete " + commissionID);
                 //Save Master
                 dataLibrary.ExecuteNonQuery(trans, CommandType.StoredProcedure, procedureName, paramArray);
                 //Reset the EndDate of older Masters
@@ -471,7 +471,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 conn = dataLibrary.GetConnection();
                 // The master row is read before the delete. ResetEndDate and the recalculation
                 // need its bounds after the row is gone.
-                drMaster = GetMasterRow(Convert.ToInt32(commissionID));
+                drMaster = GetMasterRow(commissionID);
                 trans = conn.BeginTransaction();
                 
                 dataLibrary.ExecuteNonQuery(trans, CommandType.Text, "EXECUTE spCommissionDetailDelete " + Convert.ToInt32(commissionID));

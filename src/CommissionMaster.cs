@@ -48,7 +48,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 				// The uniqueness check is keyed by MIDEMasterDetail.Commission.
 				return commissionValidate.CheckUniqueValidation(masterDetail, Bralerio.Shared.VMGold.MI.MIDEMasterDetail.Commission);
 			}
-			catch (OleDbException oleEx)
+			catch (OleDbException)
 			{
 				// The OleDbException catch only rethrows, the same as the general catch below it.
 				throw;
@@ -76,7 +76,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 				Commission commission = new Commission(dataLibrary);
 				return commission.GetMasterRow(commissionID);
 			}
-			catch (OleDbException oleEx)
+			catch (OleDbException)
 			{
 				throw;
 			}
@@ -100,7 +100,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 				// The save logic and any transaction belong to Commission.
 				return commission.SaveMasterDetail(commissionRow, commissionData);
 			}
-			catch(OleDbException oleEx)
+			catch(OleDbException)
 			{
 				throw;
 			}
@@ -124,7 +124,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 				Commission commission = new Commission(dataLibrary);
 				return commission.GetMasterKeyData(sortColumn);
 			}
-			catch(OleDbException oleEx)
+			catch(OleDbException)
 			{
 				throw;
 			}
@@ -148,7 +148,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 				Commission commission = new Commission(dataLibrary);
 				return commission.GetDetailData(commissionID);
 			}
-			catch (OleDbException oleEx)
+			catch (OleDbException)
 			{
 				throw;
 			}
@@ -173,7 +173,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 				Commission commission = new Commission(dataLibrary);
 				return commission.DeleteMasterDetail(commissionID);
 			}
-			catch (OleDbException oleEx)
+			catch (OleDbException)
 			{
 				throw;
 			}

@@ -473,7 +473,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 			IDbDataParameter[] parameters = new IDbDataParameter[4];
 			try
 			{
-				storedProcName="spProductPremLimiDelete "+Convert.ToInt32(productID);
+				storedProcName="spProductPremLimiDelete "+productID;
 				dataLibrary.ExecuteNonQuery (trans,CommandType.StoredProcedure,storedProcName);
 
 				storedProcName="spProductPremLimiSave";
@@ -510,7 +510,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 			IDbDataParameter[] parameters = new IDbDataParameter[4];
 			try
 			{
-				storedProcName="spProductRiderMappDelete "+Convert.ToInt32(productID);
+				storedProcName="spProductRiderMappDelete "+productID;
 				dataLibrary.ExecuteNonQuery (trans,CommandType.StoredProcedure,storedProcName);
 
 				storedProcName="spProductRideMappSave";
@@ -547,7 +547,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 			IDbDataParameter[] parameters = new IDbDataParameter[2];
 			try
 			{
-				storedProcName="spProductGroupNameMappDelete "+Convert.ToInt32(productID);
+				storedProcName="spProductGroupNameMappDelete "+productID;
 				dataLibrary.ExecuteNonQuery (trans,CommandType.StoredProcedure,storedProcName);
 
 				storedProcName="spProductGroupNameMappSave";
@@ -579,7 +579,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 			IDbDataParameter[] parameters = new IDbDataParameter[4];
 			try
 			{
-				storedProcName="spProductFundMappDelete "+Convert.ToInt32(productID);
+				storedProcName="spProductFundMappDelete "+productID;
 				dataLibrary.ExecuteNonQuery (trans,CommandType.StoredProcedure,storedProcName);
 
 				storedProcName="spProductFundMappSave";
@@ -620,7 +620,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 			IDbDataParameter[] parameters = new IDbDataParameter[3];
 			try
 			{
-				storedProcName   = "spProductBroucherExist "+Convert.ToInt32(productID);
+				storedProcName   = "spProductBroucherExist "+productID;
 				count = Convert.ToInt32(dataLibrary.ExecuteScalar (trans,CommandType.StoredProcedure,storedProcName));
 				if(count>0) 
 				{

@@ -84,7 +84,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 				// The key is expected as "id|source", for example "12|U". A key without '|' makes
 				// GetValue(1) throw IndexOutOfRangeException.
 				productCashFlowId =Convert.ToString(primaryKey.ToString().Split('|').GetValue(0));
-				source =Convert.ToString(primaryKey.ToString().Split('|').GetValue(1).ToString());
+				source =primaryKey.ToString().Split('|').GetValue(1).ToString();
 			}
 			try
 			{
